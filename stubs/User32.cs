@@ -29,11 +29,11 @@ namespace Stubs
 			TextBoxBase box = control as TextBoxBase;
 			switch (msg)
 			{
-				case EM_LINEINDEX:
+				case EM_LINEINDEX: // lines as the box lays them out, wrapped ones included
 					int line = (int)(long)wParam;
 					if (line == -1)
 						line = box.GetLineFromCharIndex(box.SelectionStart);
-					return (IntPtr)(line < box.Lines.Length ? box.GetFirstCharIndexFromLine(line) : -1);
+					return (IntPtr)(line <= box.GetLineFromCharIndex(box.TextLength) ? box.GetFirstCharIndexFromLine(line) : -1);
 				case EM_GETTEXTLENGTHEX:
 					return (IntPtr)(GetEncoding(Marshal.ReadInt32(wParam, 4)).GetByteCount(box.Text) / CharSize(wParam, 4));
 				case EM_GETTEXTEX:
