@@ -35,10 +35,11 @@ namespace Stubs
 						line = box.GetLineFromCharIndex(box.SelectionStart);
 					return (IntPtr)(line <= box.GetLineFromCharIndex(box.TextLength) ? box.GetFirstCharIndexFromLine(line) : -1);
 				case EM_GETTEXTLENGTHEX:
-					return (IntPtr)(GetEncoding(Marshal.ReadInt32(wParam, 4)).GetByteCount(box.Text) / CharSize(wParam, 4));
+					return (IntPtr)(IsUnicode(wParam, 4) ? box.TextLength : Encoding.Default.GetByteCount(box.Text));
 				case EM_GETTEXTEX:
-					byte[] bytes = GetEncoding(Marshal.ReadInt32(wParam, 8)).GetBytes(box.Text);
-					int terminator = CharSize(wParam, 8);
+					bool unicode = IsUnicode(wParam, 8);
+					byte[] bytes = (unicode ? Encoding.Unicode : Encoding.Default).GetBytes(box.Text);
+					int terminator = unicode ? 2 : 1;
 					int count = Math.Min(bytes.Length, Marshal.ReadInt32(wParam) - terminator);
 					Marshal.Copy(bytes, 0, lParam, count);
 					for (int i = 0; i < terminator; i++)
@@ -59,14 +60,10 @@ namespace Stubs
 			return IntPtr.Zero;
 		}
 
-		static Encoding GetEncoding(int codepage)
+		// The code page of a GETTEXTLENGTHEX or GETTEXTEX: UTF-16, or else the ANSI code page.
+		static bool IsUnicode(IntPtr structure, int codepageOffset)
 		{
-			return codepage == CP_WINUNICODE ? Encoding.Unicode : Encoding.Default;
-		}
-
-		static int CharSize(IntPtr structure, int codepageOffset)
-		{
-			return Marshal.ReadInt32(structure, codepageOffset) == CP_WINUNICODE ? 2 : 1;
+			return Marshal.ReadInt32(structure, codepageOffset) == CP_WINUNICODE;
 		}
 
 		// The system's sizing loop: the bottom-right corner follows the mouse until the left button
