@@ -55,7 +55,7 @@ namespace Stubs
 				case WM_NCLBUTTONDOWN:
 					if ((int)(long)wParam == HTBOTTOMRIGHT)
 						ResizeWhileButtonDown(control);
-					return IntPtr.Zero;
+					break;
 			}
 			return IntPtr.Zero;
 		}
