@@ -206,9 +206,9 @@ namespace Infragistics.Win.UltraWinStatusBar
 			pt.y = position.Y;
 			int index = NativeWindowMethods.SendMessage(rtf.Handle, EM_CHARFROMPOS, 0, ref pt);
 			int textLength = NativeWindowMethods.GetTextLengthUnsafe(rtf);
-			// An index past the end of the text is clamped to the last character, or to 0 when the
-			// box is empty.
-			if (index > textLength)
+			// An index at or past the end of the text is clamped to the last character, or to 0 when
+			// the box is empty.
+			if (index >= textLength)
 				index = Math.Max(textLength - 1, 0);
 			return index;
 		}

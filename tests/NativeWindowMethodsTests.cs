@@ -76,7 +76,7 @@ namespace Infragistics.Win.UltraWinStatusBar
 				Assert.Equal(Point.Empty, GetPositionFromCharIndex(box, 4));
 				Assert.NotEqual(Point.Empty, GetPositionFromCharIndex(box, 3));
 				Assert.Equal(box.GetPositionFromCharIndex(3), GetPositionFromCharIndex(box, 3));
-				Assert.Equal(3, GetCharIndexFromPosition(box, new Point(500, 500)));
+				Assert.Equal(2, GetCharIndexFromPosition(box, new Point(500, 500)));
 			}
 		}
 
