@@ -243,8 +243,7 @@ namespace Infragistics.Win.UltraWinStatusBar
 			// byte, Unicode otherwise, so the count is in the same units as the buffer filled by
 			// GetTextUnsafe.
 			gtlx.codepage = Marshal.SystemDefaultCharSize == 1 ? CP_ACP : CP_WINUNICODE;
-			int result = NativeWindowMethods.SendMessage(rtf.Handle, EM_GETTEXTLENGTHEX, ref gtlx, 0);
-			return result;
+			return NativeWindowMethods.SendMessage(rtf.Handle, EM_GETTEXTLENGTHEX, ref gtlx, 0);
 		}
 
 		private static string GetTextUnsafe(RichTextBox rtf)
@@ -270,7 +269,7 @@ namespace Infragistics.Win.UltraWinStatusBar
 			gtx.lpDefaultChar = IntPtr.Zero;
 			gtx.lpUsedDefChar = IntPtr.Zero;
 
-			int res = NativeWindowMethods.SendMessage(rtf.Handle, EM_GETTEXTEX, ref gtx, sb);
+			NativeWindowMethods.SendMessage(rtf.Handle, EM_GETTEXTEX, ref gtx, sb);
 
 			return sb.ToString();
 		}
