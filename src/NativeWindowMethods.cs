@@ -380,7 +380,7 @@ namespace Infragistics.Win.UltraWinStatusBar
 				for (; endLineIndex < text.Length; endLineIndex++)
 				{
 					char current = text[endLineIndex];
-					if (current == '\r' || current == '\n' || current == (char) 0xc)
+					if (current == '\r' || current == '\n' || current == '\f')
 						break;
 
 				}
@@ -390,7 +390,7 @@ namespace Infragistics.Win.UltraWinStatusBar
 				lines.Add(subString);
 
 				// Move past the char(s) that delimited the end of the line.
-				if (endLineIndex < text.Length && text[endLineIndex] == (char)0xc)
+				if (endLineIndex < text.Length && text[endLineIndex] == '\f')
 				{
 					endLineIndex++;
 				}
@@ -408,7 +408,7 @@ namespace Infragistics.Win.UltraWinStatusBar
 			// text gives an empty array.
 			if (text.Length > 0)
 			{
-				if (text[text.Length - 1] == '\r' || text[text.Length - 1] == '\n' || text[text.Length - 1] == (char) 0xc)
+				if (text[text.Length - 1] == '\r' || text[text.Length - 1] == '\n' || text[text.Length - 1] == '\f')
 					lines.Add("");
 			}
 
